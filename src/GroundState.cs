@@ -34,7 +34,7 @@ public class GroundState : MoveState
         {
             // The jump starts before the state change, so jumpState is entered with upward
             // velocity already set.
-            player.Motor.Jump(jumpSpeed, jumpGravity);
+            player.Motor.Jump(jumpSpeed, jumpGravity, jumpTerminalVelocity);
             player.TransitionToState(jumpState);
             return;
         }
