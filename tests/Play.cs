@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using UnityEngine;
+using Xunit;
+
+// The engine's scene and input are one for the whole process.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>Plays the example's scene as its host does.</summary>
 static class Play
