@@ -21,9 +21,7 @@ public abstract class FollowTrigger<T> : MonoBehaviour {
     // Methods
     void Start()
     {
-        // GetComponent<Collider> returns the first collider found; the cast relies on that being
-        // the required SphereCollider.
-        sphereCollider = (SphereCollider)GetComponent<Collider>();
+        sphereCollider = GetComponent<SphereCollider>();
         // Wrong settings are corrected at runtime and logged instead of stopping the component.
         if (!sphereCollider.isTrigger)
         {

@@ -604,7 +604,7 @@ public class Motor : MonoBehaviour {
 				// tracking never ends on its own, and trackingTarget must stay non-null while in
 				// this state.
 				if (transform.rotation == rotateTarget &&
-					 (head == null || (head.rotation == headRotateTarget))) {
+					 (head == null || (head.localRotation == headRotateTarget))) {
 					if (stopTrackingTargetOnSight) {
 						rotateVelocity = Vector2.zero;
 						targetRotateVelocity = Vector2.zero;
@@ -884,14 +884,14 @@ public class Motor : MonoBehaviour {
 
 				// Each segment's first corner is the previous end point, so it is skipped. The
 				// next segment starts from the requested waypoint rather than from the last
-				// corner.
+				// corner. A waypoint with no path to it adds no corner.
 				if (segment.Length > 1) {
 					// Merge all points except the first, as it has already been added.
 					for (int k = 1; k < segment.Length; k++) {
 						mergedWaypoints.Add(segment[k]);
 					}
 				}
-				else {
+				else if (segment.Length == 1) {
 					mergedWaypoints.Add(segment[0]);
 				}
 

@@ -33,9 +33,9 @@ public class RigidbodyFollowTrigger : FollowTrigger<Rigidbody> {
             if (scaleSpeedWithDistance)
             {
                 float distance = r.magnitude;
-                // Distance 0 gives a multiplier of 1 and the radius gives 0; radius 10 at distance
-                // 4 gives 0.6. The radius is the collider's local value.
-                float spdMult = (1 - distance / sphereCollider.radius);  // Scale linearly from 0 to 1
+                // Distance 0 gives a multiplier of 1 and the radius or beyond gives 0; radius 10 at
+                // distance 4 gives 0.6. The radius is the collider's local value.
+                float spdMult = Mathf.Max(0, 1 - distance / sphereCollider.radius);  // Scale linearly from 0 to 1
                 adjMoveSpeed *= spdMult;
                 adjRotateSpeed *= spdMult;
             }

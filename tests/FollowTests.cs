@@ -84,6 +84,12 @@ public class FollowTests
         // 0.5 away in a sphere of radius 15: the pull is 0.5 x moveSpeed x (1 - 0.5 / 15).
         float speed = 0.5f * scene.pulledBody.moveSpeed * (1 - 0.5f / 15);
         Assert.Equal(0.5f - speed * Time.deltaTime, body.position.z, 4);
+
+        // At the sphere's edge, with the player's feet just beyond the radius, nothing pushes it away.
+        body.position = scene.player.transform.position + new Vector3(0, 1, 14.99f);
+        Vector3 edge = body.position;
+        Play.Frames(1);
+        Assert.Equal(edge, body.position);
     }
 
     [Fact]
@@ -96,5 +102,11 @@ public class FollowTests
         Assert.DoesNotContain("NPC Follow Trigger needs", log);
         Assert.True(scene.pulledBody.GetComponent<SphereCollider>().isTrigger);
         Assert.True(scene.pulledBody.GetComponent<Rigidbody>().isKinematic);
+
+        // The sphere is found among the object's other colliders.
+        GameObject crate = DemoScene.Box("Crate", new Vector3(-10, 0.5f, -10), new Vector3(1, 1, 1));
+        crate.AddComponent<RigidbodyFollowTrigger>().follower = crate.GetComponent<Rigidbody>();
+        Play.Frames(1);
+        Assert.True(crate.GetComponent<SphereCollider>().isTrigger);
     }
 }

@@ -63,6 +63,9 @@ public class MotorTests
     {
         Motor motor = NpcMotor(out DemoScene scene);
         Vector3[] waypoints = { new Vector3(100, 5, 100) };
+        // Off the navigation mesh there is no path to it, and the Motor is left as it was.
+        Play.Logged(() => motor.MoveToWaypoint(waypoints, 4, 10, true));
+        Assert.Null(motor.Waypoints);
         string log = Play.Logged(() => motor.MoveToWaypoint(waypoints));
         Assert.Contains("Error: Actor NPC cannot find a suitable position for waypoint originally at position (100.00, 5.00, 100.00)!", log);
         Assert.Equal(new Vector3(100, 5, 100), waypoints[0]);
@@ -86,6 +89,15 @@ public class MotorTests
         Assert.Equal(200, scene.player.transform.eulerAngles.y, 3);
         Assert.Equal(10, Play.Pitch(scene.head), 3);
         Assert.Equal(2, rotated);
+
+        // Tracking with stopTrackingTargetOnSight stops once body and head face the target.
+        Transform target = new GameObject("Target").transform;
+        target.position = scene.head.position + new Vector3(0, 0, -5);
+        motor.TrackTarget(target, true);
+        Play.Frames(250);
+        target.position = scene.head.position + new Vector3(5, 0, 0);
+        Play.Frames(50);
+        Assert.Equal(180, scene.player.transform.eulerAngles.y, 0.2f);
     }
 
     [Fact]

@@ -176,14 +176,16 @@ namespace UnityEngine {
 		public NavMeshPathStatus status = NavMeshPathStatus.PathInvalid;
 	}
 
-	/// <summary>The whole ground is one navigation mesh: every path is the straight line.</summary>
+	/// <summary>The whole ground is one navigation mesh: the path to a point with ground below it
+	/// is the straight line; to any other point there is none.</summary>
 	public static class NavMesh {
 		public const int AllAreas = -1;
 
 		public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path) {
-			path.corners = new Vector3[] { sourcePosition, targetPosition };
-			path.status = NavMeshPathStatus.PathComplete;
-			return true;
+			bool found = Physics.Raycast(targetPosition + Vector3.up * 0.1f, Vector3.down, out RaycastHit hit, float.PositiveInfinity, ~0);
+			path.corners = found ? new Vector3[] { sourcePosition, targetPosition } : new Vector3[0];
+			path.status = found ? NavMeshPathStatus.PathComplete : NavMeshPathStatus.PathInvalid;
+			return found;
 		}
 	}
 
