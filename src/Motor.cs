@@ -264,13 +264,13 @@ public class Motor : MonoBehaviour {
 	/// state and normal.
 	/// </summary>
 	private void FixedUpdate( ) {
-		UpdatedGrounded( );
+		UpdateGrounded( );
 
 		UpdateMove( );
 		UpdateRotation( );
 	}
 
-	private void UpdatedGrounded( ) {
+	private void UpdateGrounded( ) {
 		// While rising there is no ground test, so a jump or an upward VerticalVelocity clears
 		// isGrounded at once without raising the Grounded event for that change.
 		if (verticalVelocity > 0) {
