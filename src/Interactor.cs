@@ -30,7 +30,7 @@ public class Interactor : MonoBehaviour
     {
         // Keeps last frame's target so the prompt text is only rewritten when the aimed-at object
         // changes.
-        Interaction candidateInteraction = currentInteraction;
+        Interaction lastInteraction = currentInteraction;
         currentInteraction = null;
         
         if (canInteract)
@@ -52,7 +52,7 @@ public class Interactor : MonoBehaviour
                 if (currentInteraction != null)
                 {
                     // Change prompt, if needed
-                    if (promptText != null && candidateInteraction != currentInteraction)
+                    if (promptText != null && lastInteraction != currentInteraction)
                     {
                         promptText.text = currentInteraction.Prompt;
                     }
