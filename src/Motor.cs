@@ -1110,8 +1110,8 @@ public class Motor : MonoBehaviour {
 	public void RotateToTarget(Vector3 target, float speed, float acceleration) {
 		// The angle is measured from the head when present, so pitch is aimed from head height.
 		Vector3 position = ((head != null)) ? head.position : transform.position;
-		Vector3 direction = Quaternion.LookRotation(target - position).eulerAngles;
-		Quaternion rotation = Quaternion.Euler(direction.x, direction.y, 0f);
+		Vector3 targetEulers = Quaternion.LookRotation(target - position).eulerAngles;
+		Quaternion rotation = Quaternion.Euler(targetEulers.x, targetEulers.y, 0f);
 
 		RotateToTarget(rotation, speed, acceleration);
 	}
